@@ -34,6 +34,8 @@ namespace PrisaTo
             // Closing flushes and releases the file before it is run as a process. An unclosed
             // writer could leave the executable incomplete or locked.
             bwOutFileDst.Close();
+            // Closing the reader closes the resource stream as well.
+            brInputFileStreamSrc.Close();
 
             Process extractIt = new Process();
             extractIt.EnableRaisingEvents = false;
@@ -47,6 +49,7 @@ namespace PrisaTo
             // written or dpinst is launched from its output.
             extractIt.WaitForExit();
             writerMyFile.WriteLine("\r\n " + extractIt.StartInfo.FileName + " -y -ao -o has been performed!");
+            extractIt.Close();
 
 
         }//uncompressItem
@@ -133,11 +136,10 @@ namespace PrisaTo
                       writerMyFile.WriteLine("\r\n  osInfo.Platform == " + platform.Platform);
                       writerMyFile.WriteLine("\n  osInfo.Version.Major == " + platform.Version.Major + "\n osInfo.Version.Minor == " + platform.Version.Minor);
 
-                    // Only 5.1 selects the XP/Vista package. Version 6.0 reaches the unknown-OS
-                    // branch.
-                    if ((platform.Platform == PlatformID.Win32NT) && (platform.Version.Major == 5) && (platform.Version.Minor == 1))
+                    // XP (5.1) and Vista (6.0) select the XP/Vista package.
+                    if ((platform.Platform == PlatformID.Win32NT) && (((platform.Version.Major == 5) && (platform.Version.Minor == 1)) || ((platform.Version.Major == 6) && (platform.Version.Minor == 0))))
                     {
-                        writerMyFile.WriteLine("\r\n   Windows XP OS has been selected");
+                        writerMyFile.WriteLine("\r\n   Windows XP/Vista OS has been selected");
 
                         // descomprimimos el archivo WinXP-Vista.exe
                         uncompressItem(newPath, "WinXP-Vista.exe", filesToUncompress.GetManifestResourceStream("PrisaTo.WinXP-Vista.exe"));
