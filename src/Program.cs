@@ -71,15 +71,15 @@ namespace PrisaTo
 
             Assembly filesToUncompress = Assembly.GetExecutingAssembly();
 
-            string fileInfo = newPath + @"\DebugInfo.txt";
+            string debugInfoPath = newPath + @"\DebugInfo.txt";
 
-            if (File.Exists(fileInfo))
+            if (File.Exists(debugInfoPath))
             {
-                File.Delete(fileInfo);
+                File.Delete(debugInfoPath);
             }
             // The log is only complete once closed, so every exit path closes this writer before
             // returning.
-            writerMyFile = new StreamWriter(fileInfo);
+            writerMyFile = new StreamWriter(debugInfoPath);
 
 
             // informamos de la arquitectura de instalación
@@ -132,12 +132,12 @@ namespace PrisaTo
 
                     // The common and architecture packages are already extracted at this point, so
                     // an unknown OS leaves them in newPath.
-                    OperatingSystem platform = Environment.OSVersion;
-                      writerMyFile.WriteLine("\r\n  osInfo.Platform == " + platform.Platform);
-                      writerMyFile.WriteLine("\n  osInfo.Version.Major == " + platform.Version.Major + "\n osInfo.Version.Minor == " + platform.Version.Minor);
+                    OperatingSystem osInfo = Environment.OSVersion;
+                      writerMyFile.WriteLine("\r\n  osInfo.Platform == " + osInfo.Platform);
+                      writerMyFile.WriteLine("\n  osInfo.Version.Major == " + osInfo.Version.Major + "\n osInfo.Version.Minor == " + osInfo.Version.Minor);
 
                     // XP (5.1) and Vista (6.0) select the XP/Vista package.
-                    if ((platform.Platform == PlatformID.Win32NT) && (((platform.Version.Major == 5) && (platform.Version.Minor == 1)) || ((platform.Version.Major == 6) && (platform.Version.Minor == 0))))
+                    if ((osInfo.Platform == PlatformID.Win32NT) && (((osInfo.Version.Major == 5) && (osInfo.Version.Minor == 1)) || ((osInfo.Version.Major == 6) && (osInfo.Version.Minor == 0))))
                     {
                         writerMyFile.WriteLine("\r\n   Windows XP/Vista OS has been selected");
 
@@ -150,7 +150,7 @@ namespace PrisaTo
 
                     }//OS Windows XP 
                     else
-                        if ((platform.Platform == PlatformID.Win32NT) && (platform.Version.Major == 6) && (platform.Version.Minor == 1))
+                        if ((osInfo.Platform == PlatformID.Win32NT) && (osInfo.Version.Major == 6) && (osInfo.Version.Minor == 1))
                         {
                             writerMyFile.WriteLine("\r\n   Windows 7 OS has been selected");
 
@@ -161,7 +161,7 @@ namespace PrisaTo
                             flag = false;
                         }//OS Windows 7
                         else
-                            if ((platform.Platform == PlatformID.Win32NT) && (platform.Version.Major == 6) && (platform.Version.Minor == 2))
+                            if ((osInfo.Platform == PlatformID.Win32NT) && (osInfo.Version.Major == 6) && (osInfo.Version.Minor == 2))
                             {
                                 writerMyFile.WriteLine("\r\n   Windows 8 OS has been selected");
 
