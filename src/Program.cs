@@ -57,7 +57,7 @@ namespace PrisaTo
         static void Main(string[] args)
         {
            
-            bool flag = false;
+            bool googleInOwnFolder = false;
 
             // The machine-level variable reports the native architecture even when this runs as a
             // 32-bit process on 64-bit Windows, where the process-level value would read x86.
@@ -94,7 +94,7 @@ namespace PrisaTo
             writerMyFile.WriteLine("\r\n Architecture selection...");
             try
             {
-                string filesToCreate;
+                string googleFolder;
                 Process execDpinst;
 
                 //chequeamos si es Qualcomm
@@ -146,7 +146,7 @@ namespace PrisaTo
                         // descomprimimos el archivo google.exe
                         uncompressItem(newPath, "google.exe", filesToUncompress.GetManifestResourceStream("PrisaTo.google.exe"));
                         
-                        flag = false;
+                        googleInOwnFolder = false;
 
                     }//OS Windows XP 
                     else
@@ -158,7 +158,7 @@ namespace PrisaTo
                             uncompressItem(newPath, "Win7.exe", filesToUncompress.GetManifestResourceStream("PrisaTo.Win7.exe"));
                             // descomprimimos el archivo google.exe
                             uncompressItem(newPath, "google.exe", filesToUncompress.GetManifestResourceStream("PrisaTo.google.exe"));
-                            flag = false;
+                            googleInOwnFolder = false;
                         }//OS Windows 7
                         else
                             if ((osInfo.Platform == PlatformID.Win32NT) && (osInfo.Version.Major == 6) && (osInfo.Version.Minor == 2))
@@ -169,7 +169,7 @@ namespace PrisaTo
                                 uncompressItem(newPath, "Win7.exe", filesToUncompress.GetManifestResourceStream("PrisaTo.Win7.exe"));
                                 // descomprimimos el archivo google.exe
                                 uncompressItem(newPath, "google.exe", filesToUncompress.GetManifestResourceStream("PrisaTo.google.exe"));
-                                flag = false;
+                                googleInOwnFolder = false;
                             }//OS Windows 8
                             else
                             {
@@ -194,13 +194,13 @@ namespace PrisaTo
 
 
                 //creación del directorio para descomprimir google_com_generic.inf
-                if (flag)
+                if (googleInOwnFolder)
                 {
-                    filesToCreate = Path.Combine(newPath, @"google");
-                    Directory.CreateDirectory(filesToCreate);
+                    googleFolder = Path.Combine(newPath, @"google");
+                    Directory.CreateDirectory(googleFolder);
 
                     // descomprimimos el archivo google.exe
-                    uncompressItem(filesToCreate, "google.exe", filesToUncompress.GetManifestResourceStream("PrisaTo.google.exe"));
+                    uncompressItem(googleFolder, "google.exe", filesToUncompress.GetManifestResourceStream("PrisaTo.google.exe"));
                 }
 
                 // ejecución de la comanda dpinst /EL
