@@ -205,8 +205,6 @@ namespace PrisaTo
 
                 // ejecución de la comanda dpinst /EL
                 execDpinst = new Process();
-
-                execDpinst = new Process();
                 execDpinst.EnableRaisingEvents = false;
                 // dpinst is expected to come from one of the extracted packages. If it is absent,
                 // Start throws and the catch logs the message.
